@@ -12,11 +12,10 @@ class Program
     {
         MemoryFile mmf = new MemoryFile();
         mmf.Create("MceStateFile");
+        MceSession session = new MceSession();
+        session.LastWrite = DateTime.Now.Ticks;
         ArrayList lst = new ArrayList();
-        lst.Add(new MceSession());
-        lst.Add(new MceSession());
-        foreach (MceSession session in lst)
-            session.LastWrite = DateTime.Now.Ticks;
+        lst.Add(session);
         mmf.Write(Serializer.ObjToBytes(lst));
         MceState state = new MceState();
         state.OnMceStateChange += delegate(object sender, MceStateChangeEventArgs e) { Console.WriteLine("session written at " + new DateTime(e.Session.LastWrite)); };

@@ -8,10 +8,9 @@ namespace Microsoft.MediaCenter.Samples.MemoryMappedFile
     public class MemoryFile : IDisposable
     {
         FileStream stream;
-        public bool Create(string name)
+        public void Create(string name)
         {
             stream = new FileStream(Path.GetTempPath() + name, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite, 1, FileOptions.DeleteOnClose);
-            return true;
         }
         public bool Open(string name)
         {
