@@ -65,6 +65,7 @@ namespace zaltaNia.MediaCenter.MceState.MceStateConsumer
         protected void ReadState(object ignored)
         {
             ArrayList lst = null;
+            long now = DateTime.Now.Ticks;
             try
             {
                 byte[] bytes = mmf.Read();
@@ -84,7 +85,7 @@ namespace zaltaNia.MediaCenter.MceState.MceStateConsumer
                 Console.WriteLine(ex.ToString());
                 return;
             }
-            lastRead = DateTime.Now.Ticks;
+            lastRead = now;
         }
         #region IDisposable Members
         // Dispose() calls Dispose(true)

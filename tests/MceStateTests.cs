@@ -65,9 +65,10 @@ public class MceStateTests : IDisposable
         mmf.Write(new byte[] { 1, 2, 3 });
         Thread.Sleep(1200);
         Assert.NotEmpty(printed.ToString());
+        state.OnMceStateChange += (sender, e) => Publish(DateTime.Now.Ticks);
         long now = DateTime.Now.Ticks;
         Publish(1, now);
-        WaitForRaised(3);
+        WaitForRaised(4);
         Assert.Equal(now, raised[2]);
     }
 
