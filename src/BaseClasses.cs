@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Security;
 using System.Threading;
 using Microsoft.MediaCenter.Samples.MemoryMappedFile;
 using zaltaNia.MediaCenter.MceState.MceStateInterfaces;
