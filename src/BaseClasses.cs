@@ -59,7 +59,7 @@ namespace zaltaNia.MediaCenter.MceState.MceStateConsumer
         public void StopCollecting()
         {
             if (monitorTimer != null)
-                monitorTimer.Change(-1, -1);
+                monitorTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
         protected void ReadState(object ignored)
         {
